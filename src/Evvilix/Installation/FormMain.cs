@@ -7,10 +7,8 @@ namespace Evvilix.Installation
     using System.Windows.Forms;
 
     using Microsoft.Win32;
-    using Evvilix.Fusion.Core;
 
     using Evvilix.Sys;
-    using Evvilix.Fusion.Interactive;
 
     /// <summary>
     /// Wizard shell that hosts every page control and moves between them with the Back and Next
@@ -208,7 +206,7 @@ namespace Evvilix.Installation
         /// </summary>
         public void InstallationCompleted(bool success, bool finish)
         {
-            _InstallState = success ? InstallState.Successful : InstallState.Failed;
+            _InstallState = success ? InstallState.FinishedOk : InstallState.FinishedError;
 
             if (finish)
             {
@@ -439,7 +437,7 @@ namespace Evvilix.Installation
             {
                 InstallationCompleted(false, true);
                 Installer.LogMessage("Fatal error. Invalid installer source");
-                SetCurrentControl("Install_Final");
+                SetCurrentControl("Generic_Final");
             }
             else
             {

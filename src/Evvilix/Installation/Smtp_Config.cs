@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Evvilix.Sys.Lib;
 using Evvilix.Sys.Lib.Convert;
-using Evvilix.Sys.Security;
 
 namespace Evvilix.Installation
 {
