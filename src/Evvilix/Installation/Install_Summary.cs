@@ -1,16 +1,10 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace Evvilix.Installation
 {
 	/// <summary>
 	/// What a fresh install is about to do.
 	/// </summary>
-	public class Install_Summary : Evvilix.Installation.BaseControl
+	public class Install_Summary : Evvilix.Installation.Generic_Summary
 	{
-		private System.Windows.Forms.Label labelInfo;
-
 		public Install_Summary()
 		{
 			// This call is required by the Windows.Forms Designer.
@@ -24,25 +18,12 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-			labelInfo = new System.Windows.Forms.Label();
-			SuspendLayout();
-			// 
-			// labelInfo
-			// 
-			labelInfo.FlatStyle = FlatStyle.System;
-			labelInfo.Location = new System.Drawing.Point(24, 16);
-			labelInfo.Name = "labelInfo";
-			labelInfo.Size = new System.Drawing.Size(432, 200);
-			labelInfo.TabIndex = 0;
 			// 
 			// Install_Summary
 			// 
-			Controls.Add(labelInfo);
 			Header = "Ready to install";
-			Location = new System.Drawing.Point(0, 0);
 			Name = "Install_Summary";
 			Summary = "Click Install to install Evvilix Application Server";
-			ResumeLayout(false);
 		}
 		#endregion
 

@@ -1,17 +1,10 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace Evvilix.Installation
 {
 	/// <summary>
 	/// What a repair is about to do; the link edits the mail server first.
 	/// </summary>
-	public class Repair_Summary : Evvilix.Installation.BaseControl
+	public class Repair_Summary : Evvilix.Installation.Generic_Summary
 	{
-		private System.Windows.Forms.Label labelInfo;
-		private System.Windows.Forms.LinkLabel linkSmtp;
-
 		public Repair_Summary()
 		{
 			// This call is required by the Windows.Forms Designer.
@@ -25,37 +18,13 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-			labelInfo = new System.Windows.Forms.Label();
-			linkSmtp = new System.Windows.Forms.LinkLabel();
-			SuspendLayout();
-			// 
-			// labelInfo
-			// 
-			labelInfo.FlatStyle = FlatStyle.System;
-			labelInfo.Location = new System.Drawing.Point(24, 16);
-			labelInfo.Name = "labelInfo";
-			labelInfo.Size = new System.Drawing.Size(432, 176);
-			labelInfo.TabIndex = 0;
-			// 
-			// linkSmtp
-			// 
-			linkSmtp.Location = new System.Drawing.Point(24, 200);
-			linkSmtp.Name = "linkSmtp";
-			linkSmtp.Size = new System.Drawing.Size(432, 16);
-			linkSmtp.TabIndex = 1;
-			linkSmtp.TabStop = true;
-			linkSmtp.Text = "Change the outgoing mail server";
-			linkSmtp.LinkClicked += new LinkLabelLinkClickedEventHandler(linkSmtp_LinkClicked);
 			// 
 			// Repair_Summary
 			// 
-			Controls.Add(linkSmtp);
-			Controls.Add(labelInfo);
+			linkSmtp.Visible = true;
 			Header = "Ready to repair";
-			Location = new System.Drawing.Point(0, 0);
 			Name = "Repair_Summary";
 			Summary = "Click Repair to repair Evvilix Application Server";
-			ResumeLayout(false);
 		}
 		#endregion
 
@@ -71,11 +40,6 @@ namespace Evvilix.Installation
 					+ "\n\nOutgoing mail server:\n    " + Main.Installer.SmtpServer + ":" + Main.Installer.SmtpPort;
 			}
 			return true;
-		}
-
-		private void linkSmtp_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
-		{
-			Main.SetCurrentControl("Smtp_Config");
 		}
 	}
 }

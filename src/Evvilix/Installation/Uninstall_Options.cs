@@ -1,16 +1,10 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace Evvilix.Installation
 {
 	/// <summary>
 	/// Says what removing the application server deletes.
 	/// </summary>
-	public class Uninstall_Options : Evvilix.Installation.BaseControl
+	public class Uninstall_Options : Evvilix.Installation.Generic_Summary
 	{
-		private System.Windows.Forms.Label labelInfo;
-
 		public Uninstall_Options()
 		{
 			// This call is required by the Windows.Forms Designer.
@@ -24,25 +18,12 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-			labelInfo = new System.Windows.Forms.Label();
-			SuspendLayout();
-			// 
-			// labelInfo
-			// 
-			labelInfo.FlatStyle = FlatStyle.System;
-			labelInfo.Location = new System.Drawing.Point(24, 16);
-			labelInfo.Name = "labelInfo";
-			labelInfo.Size = new System.Drawing.Size(432, 200);
-			labelInfo.TabIndex = 0;
 			// 
 			// Uninstall_Options
 			// 
-			Controls.Add(labelInfo);
 			Header = "Remove Evvilix Application Server";
-			Location = new System.Drawing.Point(0, 0);
 			Name = "Uninstall_Options";
 			Summary = "Click Remove to uninstall the application server";
-			ResumeLayout(false);
 		}
 		#endregion
 

@@ -1,16 +1,10 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace Evvilix.Installation
 {
 	/// <summary>
 	/// First page when another version of the application server is installed.
 	/// </summary>
-	public class Upgrade_Welcome : Evvilix.Installation.BaseControl
+	public class Upgrade_Welcome : Evvilix.Installation.Generic_Summary
 	{
-		private System.Windows.Forms.Label labelInfo;
-
 		public Upgrade_Welcome()
 		{
 			// This call is required by the Windows.Forms Designer.
@@ -24,25 +18,12 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-			labelInfo = new System.Windows.Forms.Label();
-			SuspendLayout();
-			// 
-			// labelInfo
-			// 
-			labelInfo.FlatStyle = FlatStyle.System;
-			labelInfo.Location = new System.Drawing.Point(24, 16);
-			labelInfo.Name = "labelInfo";
-			labelInfo.Size = new System.Drawing.Size(432, 200);
-			labelInfo.TabIndex = 0;
 			// 
 			// Upgrade_Welcome
 			// 
-			Controls.Add(labelInfo);
 			Header = "Welcome to Evvilix Application Server Setup";
-			Location = new System.Drawing.Point(0, 0);
 			Name = "Upgrade_Welcome";
 			Summary = "Another version of the application server is installed";
-			ResumeLayout(false);
 		}
 		#endregion
 
