@@ -71,19 +71,19 @@ namespace Evvilix.Installation.Tests
         }
 
         /// <summary>
-        /// Runs the action, which opens a modal window, and hands the window of type T to the
-        /// handler, which must close it.
+        /// Runs the action, which opens a modal window, and hands that window to the handler,
+        /// which must close it.
         /// </summary>
-        public static void OnDialog<T>(System.Action open, System.Action<T> handler) where T : Form
+        public static void OnDialog(System.Action open, System.Action<Form> handler)
         {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                foreach (Form open2 in Application.OpenForms)
-                    if (open2 is T && open2.Visible)
+                foreach (Form dialog in Application.OpenForms)
+                    if (dialog.Modal && dialog.Visible)
                     {
                         timer.Stop();
-                        handler((T)open2);
+                        handler(dialog);
                         return;
                     }
             };

@@ -75,9 +75,9 @@ namespace Evvilix.Installation.Tests
                 Assert.Equal("Finish", Wizard.Find<Button>(form, "ButtonCancel").Text);
 
                 string shown = null;
-                Wizard.OnDialog<FormLog>(() => Wizard.Click(form, "DetailsButton"), log =>
+                Wizard.OnDialog(() => Wizard.Click(form, "DetailsButton"), log =>
                 {
-                    shown = log.Content;
+                    shown = ((FormLog)log).Content;
                     log.Close();
                 });
                 Assert.Contains("Fatal error. Invalid installer source", shown);
