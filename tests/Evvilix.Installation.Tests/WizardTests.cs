@@ -9,6 +9,7 @@ namespace Evvilix.Installation.Tests
         [Fact]
         public void StartShowsTheSourceVersionAndLandsOnInstallWelcome()
         {
+            new Host();
             FormMain form = Wizard.Start(Wizard.SourceFolder);
             try
             {
@@ -27,6 +28,7 @@ namespace Evvilix.Installation.Tests
         [Fact]
         public void SmtpTestSendsMailThenFailsWithoutSenderAndNextGoesToTheAccount()
         {
+            new Host();
             SmtpSink smtp = new SmtpSink();
             FormMain form = Wizard.Start(Wizard.SourceFolder);
             try
