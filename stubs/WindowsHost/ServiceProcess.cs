@@ -22,18 +22,11 @@ namespace System.ServiceProcess
 
     public enum ServiceStartMode
     {
-        Boot = 0,
-        System = 1,
-        Automatic = 2,
-        Manual = 3,
-        Disabled = 4
+        Automatic = 2
     }
 
     public enum ServiceAccount
     {
-        LocalService = 0,
-        NetworkService = 1,
-        LocalSystem = 2,
         User = 3
     }
 

@@ -8,10 +8,7 @@ namespace Evvilix.Sys.Lib.Security
     /// </summary>
     public enum SecurityLogonType
     {
-        Interactive = 2,
-        Network = 3,
-        Batch = 4,
-        Service = 5
+        Batch = 4
     }
 
     /// <summary>
