@@ -34,20 +34,27 @@ namespace Evvilix.Installation.Tests
         }
 
         /// <summary>
+        /// An installer set as the wizard's pages leave it for Install_Progress.
+        /// </summary>
+        public FusionInstaller NewInstaller()
+        {
+            FusionInstaller installer = new FusionInstaller();
+            installer.SourceFolder = Wizard.SourceFolder;
+            installer.DestFolder = Destination;
+            installer.UserDomain = Environment.MachineName;
+            installer.UserAcount = "svc";
+            installer.UserPassword = Password;
+            return installer;
+        }
+
+        /// <summary>
         /// Installs from the source with the installer alone, as the wizard's Install_Progress
         /// does, so that a test can start from an installed server.
         /// </summary>
         public void Install()
         {
-            using (FusionInstaller installer = new FusionInstaller())
-            {
-                installer.SourceFolder = Wizard.SourceFolder;
-                installer.DestFolder = Destination;
-                installer.UserDomain = Environment.MachineName;
-                installer.UserAcount = "svc";
-                installer.UserPassword = Password;
+            using (FusionInstaller installer = NewInstaller())
                 installer.Install();
-            }
             Assert.Contains("Status=4", ServiceRecord);
         }
 

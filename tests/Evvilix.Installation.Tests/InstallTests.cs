@@ -111,6 +111,50 @@ namespace Evvilix.Installation.Tests
         }
 
         [Fact]
+        public void InstallThatCannotCopyRegistersNoServiceAndRemovalDeletesWhatItCopied()
+        {
+            Host host = new Host();
+            Directory.CreateDirectory(host.Destination);
+            // A file where the install creates a folder makes the copy fail.
+            File.WriteAllText(host.Installed("Config"), "in the way");
+
+            using (FusionInstaller installer = host.NewInstaller())
+            {
+                Assert.Throws<ApplicationException>(() => installer.Install());
+                Assert.Null(host.ServiceRecord);
+                Assert.True(File.Exists(host.Installed("Evvilix.Fusion.Install.Data")));
+
+                installer.Uninstall();
+            }
+
+            Assert.False(File.Exists(host.Installed("Evvilix.Fusion.Service.exe")));
+            Assert.False(File.Exists(host.Installed("Evvilix.Fusion.Install.Data")));
+        }
+
+        [Fact]
+        public void StartOverAnInstallWithABrokenServerConfigShowsTheError()
+        {
+            Host host = new Host();
+            host.Install();
+            File.WriteAllText(host.Installed("Config/FusionServer.config"), "not xml");
+
+            FormMain form = Wizard.Start(Wizard.SourceFolder);
+            try
+            {
+                Wizard.WaitFor(() => Wizard.Find<Button>(form, "ButtonCancel").Text == "Finish");
+                Control page = form.GetControl("Prerequisites");
+                Assert.True(page.Enabled);
+                Assert.Equal(InstallState.FinishedError, form.InstallState);
+                Assert.Contains("XML", Wizard.Find<Label>(page, "labelInfo").Text);
+                Assert.False(Wizard.Find<LinkLabel>(page, "linkBrowser").Visible);
+            }
+            finally
+            {
+                Wizard.Close(form);
+            }
+        }
+
+        [Fact]
         public void RepairOfTheSameVersionKeepsTheUserConfigAndRestartsTheService()
         {
             Host host = new Host();

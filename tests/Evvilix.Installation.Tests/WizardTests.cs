@@ -39,16 +39,21 @@ namespace Evvilix.Installation.Tests
 
                 Control page = form.GetControl("Smtp_Config");
                 form.Installer.SmtpPort = smtp.Port;
+                // As loaded from the config of a server that was set up for SSL.
+                form.Installer.SmtpEnableSsl = true;
                 Wizard.Find<TextBox>(page, "SenderAddress").Text = "setup@example.com";
                 Wizard.Find<TextBox>(page, "DestinationAddress").Text = "admin@example.com";
                 Label summary = Wizard.Find<Label>(page, "labelSummary");
 
+                Button next = Wizard.Find<Button>(form, "NextButton");
                 Wizard.Click(page, "buttonTest");
-                Wizard.WaitFor(() => summary.Text == "Success");
+                Assert.False(next.Enabled);
+                Wizard.WaitFor(() => next.Enabled);
+                Assert.Equal("Success", summary.Text);
                 Assert.Single(smtp.Messages);
                 Assert.Contains("Hello world!", smtp.Messages[0]);
                 // The sink offers no STARTTLS, so the test without SSL is the one that passed.
-                Assert.NotEqual(true, form.Installer.SmtpEnableSsl);
+                Assert.Equal(false, form.Installer.SmtpEnableSsl);
 
                 Wizard.Find<TextBox>(page, "SenderAddress").Text = "";
                 Wizard.Click(page, "buttonTest");

@@ -119,15 +119,19 @@ namespace Evvilix.Installation
         #region IDisposable Members
 
         /// <summary>
-        /// Guarded so repeated Dispose calls release the ADSI entry and native object only once.
+        /// Guarded so repeated Dispose calls release the ADSI entry and native object only once;
+        /// the finalizer leaves them to their own finalizers.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (!_disposed)
             {
                 base.Dispose(disposing);
-                Utilities.DisposeObject(_adsEntry);
-                Utilities.DisposeObject(_adsNative);
+                if (disposing)
+                {
+                    Utilities.DisposeObject(_adsEntry);
+                    Utilities.DisposeObject(_adsNative);
+                }
                 _disposed = true;
             }
         }

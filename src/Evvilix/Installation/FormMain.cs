@@ -413,9 +413,9 @@ namespace Evvilix.Installation
         {
             if (_InstallState == InstallState.InProgress)
             {
-                FormQuit quit = new FormQuit();
-                if (quit.ShowDialog(this) != DialogResult.OK)
-                    e.Cancel = true;
+                using (FormQuit quit = new FormQuit())
+                    if (quit.ShowDialog(this) != DialogResult.OK)
+                        e.Cancel = true;
             }
         }
 
@@ -448,9 +448,11 @@ namespace Evvilix.Installation
 
         private void DetailsButton_Click(object sender, EventArgs e)
         {
-            FormLog content = new FormLog();
-            content.Content = Installer.DumpLog();
-            content.ShowDialog(this);
+            using (FormLog content = new FormLog())
+            {
+                content.Content = Installer.DumpLog();
+                content.ShowDialog(this);
+            }
         }
 
         #endregion

@@ -226,7 +226,7 @@ namespace Evvilix.Installation
 			LogMessage("Uninstall process started at {0}",DateTime.Now);
 
 			// Check for the service state
-			if (this.ServiceController.Status != ServiceStatus.Stopped)
+			if (this.ServiceController != null && this.ServiceController.Status != ServiceStatus.Stopped)
 			{
 				_SetStatus("Attempting to stop the application server...",0);
 
@@ -332,7 +332,8 @@ namespace Evvilix.Installation
 				UninstallActions.Clear();
 
 				_SetStatus("Copying files",0);
-				this._DoInstall(arrEntryList,85);
+				if (!this._DoInstall(arrEntryList,85))
+					throw new ApplicationException("Copying the files failed.");
 
 				_SetStatus("Install the service\nEvvilix Fusion Service",90);
 				// An existing service is only set to start automatically; its account and path are
@@ -372,19 +373,19 @@ namespace Evvilix.Installation
 					_SetStatus("Service started. Checking status...",90);
 					// Check for out start reported error on event log
 					string strSource = FileUtil.GetFileName(FUSION_SERVICE_ASSEMBLY,false);
-					EventLog oEventLog = new EventLog("Application");
-					foreach (EventLogEntry olEntry in oEventLog.Entries)
-					{
-						// Check the source for the event entries
-						if (olEntry.Source == strSource)
-							if (olEntry.TimeGenerated >= StartTime)
-								// Look for error entries
-								if (olEntry.EntryType == EventLogEntryType.Error)
-								{
-									LogMessage("The service has generated the following error during the startup phase.\n"+olEntry.Message);
-									throw new ApplicationException("The service has generated one or more error during the startup phase.\nPlease check Windows Event Log for details.");
-								}
-					}
+					using (EventLog oEventLog = new EventLog("Application"))
+						foreach (EventLogEntry olEntry in oEventLog.Entries)
+						{
+							// Check the source for the event entries
+							if (olEntry.Source == strSource)
+								if (olEntry.TimeGenerated >= StartTime)
+									// Look for error entries
+									if (olEntry.EntryType == EventLogEntryType.Error)
+									{
+										LogMessage("The service has generated the following error during the startup phase.\n"+olEntry.Message);
+										throw new ApplicationException("The service has generated one or more error during the startup phase.\nPlease check Windows Event Log for details.");
+									}
+						}
 				}
 				else
 				{
@@ -513,19 +514,19 @@ namespace Evvilix.Installation
 
 				// Check for out start reported error on event log
 				string strSource = FileUtil.GetFileName(FUSION_SERVICE_ASSEMBLY,false);
-				EventLog oEventLog = new EventLog("Application");
-				foreach (EventLogEntry olEntry in oEventLog.Entries)
-				{
-					// Check the source for the event entries
-					if (olEntry.Source == strSource)
-						if (olEntry.TimeGenerated >= StartTime)
-							// Look for error entries
-							if (olEntry.EntryType == EventLogEntryType.Error)
-							{
-								LogMessage("The service has generated the following error during the startup phase.\n"+olEntry.Message);
-								throw new ApplicationException("The service has generated one or more error during the startup phase.\nPlease check Windows Event Log for details.");
-							}
-				}
+				using (EventLog oEventLog = new EventLog("Application"))
+					foreach (EventLogEntry olEntry in oEventLog.Entries)
+					{
+						// Check the source for the event entries
+						if (olEntry.Source == strSource)
+							if (olEntry.TimeGenerated >= StartTime)
+								// Look for error entries
+								if (olEntry.EntryType == EventLogEntryType.Error)
+								{
+									LogMessage("The service has generated the following error during the startup phase.\n"+olEntry.Message);
+									throw new ApplicationException("The service has generated one or more error during the startup phase.\nPlease check Windows Event Log for details.");
+								}
+					}
 			}
 			else
 			{
@@ -734,7 +735,11 @@ namespace Evvilix.Installation
 		
 		public void LogMessage(string message, params object[] args)
 		{
-			this._LogWriter.WriteLine(message ,args);
+			// Without arguments the message is not a format, so braces in it are kept as they are.
+			if (args.Length == 0)
+				this._LogWriter.WriteLine(message);
+			else
+				this._LogWriter.WriteLine(message ,args);
 			
 		}
 

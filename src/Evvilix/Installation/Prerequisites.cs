@@ -185,11 +185,14 @@ namespace Evvilix.Installation
 				// reach this page's worker.
 				Main.Installer.StatusChanged +=new InstallerStatusEventHandler(StatusChanged);
 				e.Result = Main.Installer.Prerequisites();
-				Main.Installer.StatusChanged -= new InstallerStatusEventHandler(StatusChanged);
 			}
 			catch (InvalidVersionException x)
 			{
 				e.Result = x;
+			}
+			finally
+			{
+				Main.Installer.StatusChanged -= new InstallerStatusEventHandler(StatusChanged);
 			}
 		}
 
@@ -202,15 +205,15 @@ namespace Evvilix.Installation
 		/// <summary>
 		/// There are three outcomes. An InvalidVersionException shows its message, the download
 		/// link and the alert icon, and reports completion through InstallationCompleted(false,
-		/// true). A false result starts a fresh install. A true result means an existing
-		/// installation was found.
+		/// true); any other error of the check does the same without the link. A false result
+		/// starts a fresh install. A true result means an existing installation was found.
 		/// </summary>
 		private void myBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
-			if (e.Result != null && e.Result is Exception)
+			if (e.Error != null || (e.Result != null && e.Result is Exception))
 			{
-				linkBrowser.Visible = true;
-				labelInfo.Text = ((Exception)e.Result).Message;
+				linkBrowser.Visible = e.Error == null;
+				labelInfo.Text = (e.Error ?? (Exception)e.Result).Message;
 				progressBar.Value = progressBar.Minimum;
 				// pictureAlert and pictureInstall share the location (16, 80), so bringing the
 				// alert to the front swaps the visible icon.

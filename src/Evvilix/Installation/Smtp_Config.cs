@@ -108,10 +108,8 @@ namespace Evvilix.Installation
 			labelSummary.Text = "";
 			panelConnect.Show();
 
+			// Back and Next are enabled again when the test completes.
 			myBackgroundWorker.RunWorkerAsync();
-		
-			Main.NextButton.Enabled = true;
-			Main.BackButton.Enabled = true;
 		}
 
 		private void StatusChanged(object sender, System.EventArgs e)
@@ -387,7 +385,8 @@ namespace Evvilix.Installation
 
 		/// <summary>
 		/// SSL is tried first and is recorded as enabled only if it succeeds. Otherwise the test is
-		/// repeated without SSL. The outcome stays in _operationResult for the completion handler.
+		/// repeated without SSL, and SSL is recorded as disabled if that succeeds. The outcome
+		/// stays in _operationResult for the completion handler.
 		/// </summary>
 		private void myBackgroundWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{			
@@ -400,6 +399,8 @@ namespace Evvilix.Installation
 			else
 			{
 				_operationResult = Main.Installer.TestSmtp(DestinationAddress.Text, SenderAddress.Text, UserName.Text, Password.Text, false);
+				if (_operationResult)
+					Main.Installer.SmtpEnableSsl = false;
 			}
 			Main.Installer.StatusChanged -= new InstallerStatusEventHandler(StatusChanged);
 		}
@@ -411,6 +412,9 @@ namespace Evvilix.Installation
 
 		private void myBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
+			Main.NextButton.Enabled = true;
+			Main.BackButton.Enabled = true;
+
 			if (_operationResult)
 			{
 			}
