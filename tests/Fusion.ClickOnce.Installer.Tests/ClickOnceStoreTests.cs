@@ -97,12 +97,14 @@ namespace Fusion.ClickOnce.Installer.Tests
             Machine.AddUninstallEntry("c3", "Ledger", "1.0.0.0", OtherToken, "https://ledger.example/Ledger.application");
             string otherShortcut = Machine.AddShortcut("Ledger", "https://ledger.example/Ledger.application", OtherToken);
             Machine.AddShortcut("Fusion Test", "https://testclick.example/Fusion.application", OtherToken);
-            Machine.AddStoreFolder("Fusion", Token, "3.1.0.7");
+            string folder = Machine.AddStoreFolder("Fusion", Token, "3.1.0.7");
+            string otherFolder = Machine.AddStoreFolder("Ledger", OtherToken, "1.0.0.0");
 
             ClickOnceStore.RemoveInstall("Fusion", null);
 
             Assert.Empty(ClickOnceStore.FindInstalls("Fusion"));
-            Assert.Empty(Directory.GetDirectories(Machine.Store));
+            Assert.False(Directory.Exists(folder));
+            Assert.True(Directory.Exists(otherFolder));
             Assert.Single(Directory.GetFiles(Machine.Desktop));
             Assert.True(File.Exists(otherShortcut));
             Assert.Single(ClickOnceStore.FindInstalls("Ledger"));

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace Fusion.ClickOnce.Installer.Tests
@@ -28,6 +30,23 @@ namespace Fusion.ClickOnce.Installer.Tests
 
             InstallList.Forget("https://ARCHIVE.example/Fusion.application");
             Assert.Single(InstallList.Load("Fusion", null));
+        }
+
+        [Fact]
+        public void RememberAndForgetKeepTheListWhileItCannotBeRead()
+        {
+            Machine.Reset();
+            InstallList.Remember("Archive", "https://archive.example/Fusion.application");
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Fusion", "installs.txt");
+
+            // Another program holds the list and lets others write it but not read it.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Write))
+            {
+                InstallList.Remember("Shop", "https://shopclick.example/Fusion.application");
+                InstallList.Forget("https://other.example/Fusion.application");
+            }
+
+            Assert.Equal("Archive", Assert.Single(InstallList.Load("Fusion", null)).Name);
         }
 
         [Fact]

@@ -119,6 +119,9 @@ namespace Fusion.ClickOnce.Installer
             // exactly one completion per call on each path.
             try { iphm = new InPlaceHostingManager(manifestUri, false); }
             catch (Exception ex) { onCompleted(ex); return; }
+            // Every completion below releases the hosting manager first.
+            Action<Exception> completed = onCompleted;
+            onCompleted = err => { iphm.Dispose(); completed(err); };
 
             iphm.GetManifestCompleted += (s, e) =>
             {

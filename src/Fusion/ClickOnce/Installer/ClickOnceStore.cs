@@ -116,8 +116,8 @@ internal static class ClickOnceStore
             }
             if (!hit) continue;
 
-            // The whole top-level app folder is deleted, not just the folder holding the matching
-            // file, so no partial subtree is left behind.
+            // The whole app folder is deleted, not just the folder holding the matching file, so
+            // no partial subtree is left behind; the store folders above it are left alone.
             var folder = TopLevelFolder(fi.FullName);
             if (folder != null) victims.Add(folder);
         }
@@ -742,8 +742,9 @@ internal static class ClickOnceStore
     }
 
     /// <summary>
-    /// Top-level store folder (…\2.0\&lt;app folder&gt;) holding the given file, or null
-    /// when the file isn't under the store.
+    /// App folder holding the given file: the outermost folder under the store named in the
+    /// "X.app_TOKEN_version_hash" form (…\2.0\…\&lt;app folder&gt;). The folders above it are
+    /// shared by every ClickOnce app. Null when the file isn't under such a folder.
     /// </summary>
     private static string? TopLevelFolder(string fileFullPath)
     {
@@ -754,9 +755,14 @@ internal static class ClickOnceStore
         string[] rel = fileFullPath.Substring(root.Length)
             .TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
             .Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
-        // Null for the root itself, so the store root is never chosen for deletion.
-        if (rel.Length < 1 || string.IsNullOrEmpty(rel[0])) return null;
-        return Path.Combine(root, rel[0]);
+        // The last part is the file itself, so the store root is never chosen for deletion.
+        string folder = root;
+        for (int i = 0; i < rel.Length - 1; i++)
+        {
+            folder = Path.Combine(folder, rel[i]);
+            if (rel[i].IndexOf('_') >= 0) return folder;
+        }
+        return null;
     }
 
     private static bool FileContains(string path, string match)

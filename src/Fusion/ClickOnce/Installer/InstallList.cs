@@ -82,7 +82,7 @@ namespace Fusion.ClickOnce.Installer
                 });
             }
 
-            foreach (var kv in ReadRemembered())
+            foreach (var kv in ReadRemembered() ?? new List<KeyValuePair<string, string>>())
             {
                 // A remembered url that is already installed only marks the existing card; it is
                 // not added a second time.
@@ -129,6 +129,8 @@ namespace Fusion.ClickOnce.Installer
             if (url.Length == 0) return;
 
             var entries = ReadRemembered();
+            // An unreadable list is left as it is rather than rewritten without its entries.
+            if (entries == null) return;
             foreach (var kv in entries)
             {
                 if (string.Equals(kv.Value, url, StringComparison.OrdinalIgnoreCase)) return; // already there
@@ -148,6 +150,7 @@ namespace Fusion.ClickOnce.Installer
             if (url.Length == 0) return;
 
             var entries = ReadRemembered();
+            if (entries == null) return;
             // Removes every line with this url, including duplicates entered by hand in the file.
             entries.RemoveAll(e => string.Equals(e.Value, url, StringComparison.OrdinalIgnoreCase));
             WriteRemembered(entries);
@@ -185,7 +188,10 @@ namespace Fusion.ClickOnce.Installer
 
         // --- Remembered urls file: one "name|url" per line, "#" comments ---
 
-        private static List<KeyValuePair<string, string>> ReadRemembered()
+        /// <summary>
+        /// Null when the file exists but can't be read.
+        /// </summary>
+        private static List<KeyValuePair<string, string>>? ReadRemembered()
         {
             var entries = new List<KeyValuePair<string, string>>();
             try
@@ -206,7 +212,7 @@ namespace Fusion.ClickOnce.Installer
                     if (url.Length > 0) entries.Add(new KeyValuePair<string, string>(name!, url));
                 }
             }
-            catch (Exception) { /* unreadable remembered list — start empty */ }
+            catch (Exception) { return null; }
             return entries;
         }
 

@@ -212,8 +212,12 @@ namespace Fusion.ClickOnce.Installer
         private static string Quote(string[] args)
         {
             var parts = new string[args.Length];
+            // An empty argument is quoted so it is kept, and trailing backslashes inside quotes are
+            // doubled so they don't escape the closing quote.
             for (int i = 0; i < args.Length; i++)
-                parts[i] = args[i].IndexOf(' ') >= 0 ? "\"" + args[i] + "\"" : args[i];
+                parts[i] = args[i].Length == 0 || args[i].IndexOf(' ') >= 0
+                    ? "\"" + args[i] + new string('\\', args[i].Length - args[i].TrimEnd('\\').Length) + "\""
+                    : args[i];
             return string.Join(" ", parts);
         }
     }
