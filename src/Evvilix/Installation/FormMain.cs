@@ -174,7 +174,7 @@ namespace Evvilix.Installation
         /// </summary>
         public void SetCurrentControl(BaseControl control)
         {
-            BaseControl control2 = _CurrentControl;
+            BaseControl leavingControl = _CurrentControl;
             if (_CurrentControl != null)
             {
                 if (!_CurrentControl.Navigate(control, ControlState.Inactive)) return;
@@ -196,7 +196,7 @@ namespace Evvilix.Installation
                 control.Size = new Size(480, 250);
                 control.Enabled = true;
                 control.BringToFront();
-                control.Navigate(control2, ControlState.Active);
+                control.Navigate(leavingControl, ControlState.Active);
             }
         }
 

@@ -49,7 +49,7 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager a = new System.ComponentModel.ComponentResourceManager(typeof(Generic_Final));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Generic_Final));
             label1 = new System.Windows.Forms.Label();
             label2 = new System.Windows.Forms.Label();
             successImage = new System.Windows.Forms.PictureBox();
@@ -79,7 +79,7 @@ namespace Evvilix.Installation
             // 
             // successImage
             // 
-            successImage.Image = (Image)a.GetObject("successImage.Image");
+            successImage.Image = (Image)resources.GetObject("successImage.Image");
             successImage.Location = new System.Drawing.Point(344, 96);
             successImage.Name = "successImage";
             successImage.Size = new System.Drawing.Size(128, 128);
@@ -89,7 +89,7 @@ namespace Evvilix.Installation
             // 
             // errorImage
             // 
-            errorImage.Image = (Image)a.GetObject("errorImage.Image");
+            errorImage.Image = (Image)resources.GetObject("errorImage.Image");
             errorImage.Location = new System.Drawing.Point(196, 96);
             errorImage.Name = "errorImage";
             errorImage.Size = new System.Drawing.Size(128, 128);

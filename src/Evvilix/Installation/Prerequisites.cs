@@ -51,7 +51,7 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager a = new System.ComponentModel.ComponentResourceManager(typeof(Prerequisites));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Prerequisites));
             labelInfo = new System.Windows.Forms.Label();
             progressBar = new System.Windows.Forms.ProgressBar();
             pictureInstall = new System.Windows.Forms.PictureBox();
@@ -82,7 +82,7 @@ namespace Evvilix.Installation
             // 
             // pictureInstall
             // 
-            pictureInstall.Image = (Image)a.GetObject("pictureInstall.Image");
+            pictureInstall.Image = (Image)resources.GetObject("pictureInstall.Image");
             pictureInstall.Location = new System.Drawing.Point(16, 80);
             pictureInstall.Name = "pictureInstall";
             pictureInstall.Size = new System.Drawing.Size(32, 32);
@@ -91,7 +91,7 @@ namespace Evvilix.Installation
             // 
             // pictureAlert
             // 
-            pictureAlert.Image = (Image)a.GetObject("pictureAlert.Image");
+            pictureAlert.Image = (Image)resources.GetObject("pictureAlert.Image");
             pictureAlert.Location = new System.Drawing.Point(16, 80);
             pictureAlert.Name = "pictureAlert";
             pictureAlert.Size = new System.Drawing.Size(32, 32);

@@ -66,8 +66,7 @@ namespace Evvilix.Installation
                 using (TransactedInstaller installer = new TransactedInstaller())
                 {
                     installer.Context = new InstallContext(installationLogFile, (string[])arguments.ToArray(typeof(string)));
-                    ServiceInstaller Installation = new ServiceInstaller();
-                    installer.Installers.Add(Installation);
+                    installer.Installers.Add(new ServiceInstaller());
 
                     // Start the installation
                     Hashtable state = new Hashtable();
@@ -126,8 +125,7 @@ namespace Evvilix.Installation
                 using (TransactedInstaller installer = new TransactedInstaller())
                 {
                     installer.Context = new InstallContext(uninstallationLogFile, (string[])arguments.ToArray(typeof(string)));
-                    ServiceInstaller Installation = new ServiceInstaller();
-                    installer.Installers.Add(Installation);
+                    installer.Installers.Add(new ServiceInstaller());
 
                     // Start the installation
                     installer.Uninstall(null);

@@ -125,7 +125,7 @@ namespace Evvilix.Installation
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager a = new System.ComponentModel.ComponentResourceManager(typeof(Smtp_Config));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Smtp_Config));
             groupBox1 = new System.Windows.Forms.GroupBox();
             SenderAddress = new System.Windows.Forms.TextBox();
             label5 = new System.Windows.Forms.Label();
@@ -221,7 +221,7 @@ namespace Evvilix.Installation
             // 
             // pictureBox1
             // 
-            pictureBox1.Image = (Image)a.GetObject("pictureBox1.Image");
+            pictureBox1.Image = (Image)resources.GetObject("pictureBox1.Image");
             pictureBox1.Location = new System.Drawing.Point(5, 24);
             pictureBox1.Name = "pictureBox1";
             pictureBox1.Size = new System.Drawing.Size(40, 32);
@@ -236,7 +236,7 @@ namespace Evvilix.Installation
             label3.Name = "label3";
 			label3.Size = new System.Drawing.Size(380, 40);
             label3.TabIndex = 15;
-            label3.Text = a.GetString("label3.Text");
+            label3.Text = resources.GetString("label3.Text");
             // 
             // lDomain
             // 
