@@ -66,7 +66,7 @@ namespace Evvilix.Installation
             }
         }
 
-        public new string Path
+        public string Path
         {
             get
             {
@@ -99,7 +99,7 @@ namespace Evvilix.Installation
         /// <summary>
         /// Any failure, including access errors, is reported as the service not existing.
         /// </summary>
-        public static new bool Exists(string serviceName)
+        public static bool Exists(string serviceName)
         {
             try
             {

@@ -228,7 +228,7 @@ namespace Evvilix.Installation
 			// Check for the service state
 			if (this.ServiceController != null && this.ServiceController.Status != ServiceStatus.Stopped)
 			{
-				_SetStatus("Attempting to stop the application server...",0);
+				_SetStatus("Attempting to stop the application server...",PROGRESS_MIN_VALUE);
 
 				// The service is running, attempt to stop it
 				// It should be stopped before the uninstall phase
@@ -314,7 +314,7 @@ namespace Evvilix.Installation
 			LogMessage("Install process started at {0}", StartTime);
 			
 			// Copy operation
-			_SetStatus("Validating install order\nCreating file list",0);
+			_SetStatus("Validating install order\nCreating file list",PROGRESS_MIN_VALUE);
 			ArrayList arrEntryList = _BuildInstallList(new DirectoryInfo(SourceFolder),20,true);
 
 			// For debug purposes only
@@ -331,7 +331,7 @@ namespace Evvilix.Installation
 				// Clear the current uninstall actions
 				UninstallActions.Clear();
 
-				_SetStatus("Copying files",0);
+				_SetStatus("Copying files",PROGRESS_MIN_VALUE);
 				if (!this._DoInstall(arrEntryList,85))
 					throw new ApplicationException("Copying the files failed.");
 
@@ -364,7 +364,7 @@ namespace Evvilix.Installation
 				oConfigFile.SaveConfiguration(oFusionConfiguration);
 
 				// Re-start the service
-				_SetStatus("Starting the service...\nEvvilix Fusion Service",0);
+				_SetStatus("Starting the service...\nEvvilix Fusion Service",PROGRESS_MIN_VALUE);
 				ServiceController.Start();
 				// After a start, Application log entries from the service's source are checked,
 				// and any error dated since the install began counts as a failed start.
@@ -409,13 +409,13 @@ namespace Evvilix.Installation
 			LogMessage("Upgrade process started at {0}", StartTime);
 
 			// Reset the progress bar
-			_SetStatus(0);
+			_SetStatus(PROGRESS_MIN_VALUE);
 
 			#region 1 - check service state
 			// Check for the service state
 			if (this.ServiceController.Status != ServiceStatus.Stopped)
 			{
-				_SetStatus("Attempting to stop the application server...",0);
+				_SetStatus("Attempting to stop the application server...",PROGRESS_MIN_VALUE);
 
 				// The service is running, attempt to stop it
 				// It should be stopped before the uninstall phase
@@ -498,7 +498,7 @@ namespace Evvilix.Installation
 				_PerformDeleteActions(30);
 
 				// Restore configuration and backup current files
-				_DoRollback(arrRollbackList,0);
+				_DoRollback(arrRollbackList,PROGRESS_MIN_VALUE);
 				throw new ApplicationException("Upgrade failed. Rollback preformed.");
 
 			}
@@ -506,7 +506,7 @@ namespace Evvilix.Installation
 
 			#region 4 - re-start service
 			// Re-start the service
-			_SetStatus("Starting the service...",0);
+			_SetStatus("Starting the service...",PROGRESS_MIN_VALUE);
 			ServiceController.Start();
 			if (this._WaitForServiceStatus(ServiceStatus.Running,20000) )
 			{
@@ -776,8 +776,8 @@ namespace Evvilix.Installation
 			// value instead of being set to the limit.
 			if (progress>PROGRESS_MAX_VALUE)
 				progress=PROGRESS_MAX_VALUE;
-			else if (progress<0)
-				progress=0;
+			else if (progress<PROGRESS_MIN_VALUE)
+				progress=PROGRESS_MIN_VALUE;
 			else
 				this._dInstallProgress=progress;
 			this._strInstallStatus = status;
@@ -798,8 +798,8 @@ namespace Evvilix.Installation
 		{
 			if (progress>PROGRESS_MAX_VALUE)
 				progress=PROGRESS_MAX_VALUE;
-			else if (progress<0)
-				progress=0;
+			else if (progress<PROGRESS_MIN_VALUE)
+				progress=PROGRESS_MIN_VALUE;
 			else
 				this._dInstallProgress=progress;
 
