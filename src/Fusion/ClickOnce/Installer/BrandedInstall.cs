@@ -98,7 +98,6 @@ namespace Fusion.ClickOnce.Installer
             // An exception from the dialog itself is kept as the error, so the method returns
             // false instead of throwing.
             try { win.ShowDialog(); } catch (Exception dlgEx) { error = dlgEx; }
-            _ = error;
             return success && error == null;
         }
 

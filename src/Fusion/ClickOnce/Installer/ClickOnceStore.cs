@@ -490,7 +490,7 @@ internal static class ClickOnceStore
     {
         try
         {
-            foreach (var el in System.Xml.Linq.XDocument.Load(manifestPath).Descendants())
+            foreach (var el in XDocument.Load(manifestPath).Descendants())
             {
                 // Matched by local name so any manifest namespace works; the first
                 // assemblyIdentity with a version is taken.

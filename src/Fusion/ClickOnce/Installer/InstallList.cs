@@ -38,10 +38,9 @@ namespace Fusion.ClickOnce.Installer
             try
             {
                 string? v = ConfigurationManager.AppSettings[key];
-                bool b = false;
                 // Only a value that parses as true turns the flag on, case-insensitively; a
                 // missing or malformed value, or a config read error, gives false.
-                return !string.IsNullOrWhiteSpace(v) && bool.TryParse(v!.Trim(), out b) && b;
+                return !string.IsNullOrWhiteSpace(v) && bool.TryParse(v!.Trim(), out bool b) && b;
             }
             catch (Exception) { return false; }
         }

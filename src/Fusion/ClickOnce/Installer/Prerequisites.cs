@@ -124,13 +124,13 @@ namespace Fusion.ClickOnce.Installer
         {
             // Both the native and the 32-bit Uninstall keys are scanned, because either one may
             // hold the entry.
-            string[] hives = { @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall" };
+            string[] uninstallKeys = { @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall" };
             Version best = null;
-            foreach (var hive in hives)
+            foreach (var uninstallKey in uninstallKeys)
             {
                 try
                 {
-                    using (var uninst = Registry.LocalMachine.OpenSubKey(hive))
+                    using (var uninst = Registry.LocalMachine.OpenSubKey(uninstallKey))
                     {
                         if (uninst == null) continue;
                         foreach (var sub in uninst.GetSubKeyNames())

@@ -146,9 +146,9 @@ namespace Fusion.ClickOnce.Installer
                 // Overwrites any copy left by an earlier run; the .config file is copied alongside
                 // so the copy starts with the same settings.
                 File.Copy(exe, copy, true);
-                string manifest = exe + ".config";
-                if (File.Exists(manifest))
-                    File.Copy(manifest, copy + ".config", true);
+                string config = exe + ".config";
+                if (File.Exists(config))
+                    File.Copy(config, copy + ".config", true);
 
                 var psi = new ProcessStartInfo
                 {
